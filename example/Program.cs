@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarviTor.Registration.ICP;
 using GarviTor.Revo.DataProcessing;
 using GarviTor.Spatial;
 

@@ -124,14 +124,14 @@ namespace GarviTor.Registration.ICP
             IEnumerable<double> diffBetweenComparisionAngleAndReferenceAngle = transformedComparisionControlPoints.AnglesBetweenPoints().Zip(refAngles, (x, y) => x - y);
             // Points with zero difference are counted together with the positive ones. If all or
             // none of the differences are non-negative, no wrap adjustment is made.
-            int countOfAnglesLessThanZero = diffBetweenComparisionAngleAndReferenceAngle.Count(x => x >= 0);
+            int countOfNonNegativeAngleDiffs = diffBetweenComparisionAngleAndReferenceAngle.Count(x => x >= 0);
 
             // When the angle differences mix signs, some may straddle the 0/360 boundary. If the
             // first negative difference plus 360 lands within 30 degrees of the first non-negative
             // one, every negative difference is shifted up by 360 so the average is not pulled
             // halfway round the circle. For example, differences of 350 and -5 give 355 and 350
             // after the shift, averaging 352.5 rather than 172.5.
-            if (countOfAnglesLessThanZero > 0 && countOfAnglesLessThanZero < diffBetweenComparisionAngleAndReferenceAngle.Count())
+            if (countOfNonNegativeAngleDiffs > 0 && countOfNonNegativeAngleDiffs < diffBetweenComparisionAngleAndReferenceAngle.Count())
             {
                 Double firstNegativeDiff = diffBetweenComparisionAngleAndReferenceAngle.Where(x => x < 0).FirstOrDefault() + 360;
                 Double firstPositiveDiff = diffBetweenComparisionAngleAndReferenceAngle.Where(x => x >= 0).FirstOrDefault();
